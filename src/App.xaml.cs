@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace RenreRel;
+
+public partial class App : Application { }
