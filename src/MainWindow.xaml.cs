@@ -116,7 +116,7 @@ public partial class MainWindow : Window
                 // dialog objects.
                 string wordSource = syncWordDialog.FileName;
                 string wordDest = syncPdfDialog.FileName;
-                await Task.Run(() => PdfWork.WordToPdfSyncfusion(wordSource, wordDest));
+                await Task.Run(() => SyncfusionWord.ToPdf(wordSource, wordDest));
                 break;
             case "Watermark":
                 string watermarkSource = PickPdfs()[0];
@@ -127,7 +127,7 @@ public partial class MainWindow : Window
             case "PageNumbers":
                 string numberSource = PickPdfs()[0];
                 string numberDest = SavePdf();
-                await Task.Run(() => PdfWork.AddPageNumbers(numberSource, numberDest));
+                await Task.Run(() => PdfWork.PageNumbers(numberSource, numberDest));
                 break;
             case "Protect":
                 string protectSource = PickPdfs()[0];
@@ -145,7 +145,7 @@ public partial class MainWindow : Window
                 string metadataSource = PickPdfs()[0];
                 // The metadata is read off the UI thread. The message box is shown only after the
                 // await returns.
-                string metadata = await Task.Run(() => PdfWork.GetMetadata(metadataSource));
+                string metadata = await Task.Run(() => PdfWork.Metadata(metadataSource));
                 MessageBox.Show(this, metadata, "PDF metadata", MessageBoxButton.OK, MessageBoxImage.Information);
                 break;
             case "MetadataEdit":
@@ -155,7 +155,7 @@ public partial class MainWindow : Window
                 string subject = Ask("Subject:");
                 string keywords = Ask("Keywords:");
                 string metadataDest = SavePdf();
-                await Task.Run(() => PdfWork.SetMetadata(metadataEditSource, title, author, subject, keywords, metadataDest));
+                await Task.Run(() => PdfWork.EditMetadata(metadataEditSource, title, author, subject, keywords, metadataDest));
                 break;
             case "Text":
                 string textSource = PickPdfs()[0];
