@@ -83,7 +83,9 @@ public static class PdfWork
         using var output = new PdfDocument();
         // Only content streams are compressed. Pages are copied unchanged.
         output.Options.CompressContentStreams = true;
-        foreach (PdfPage page in input.Pages) output.AddPage(page);
+        // PDFsharp compresses only the streams it has read as page contents, so each copied
+        // page's Contents is read once.
+        foreach (PdfPage page in input.Pages) _ = output.AddPage(page).Contents;
         output.Save(dest);
     }
 
