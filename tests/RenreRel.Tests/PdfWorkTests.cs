@@ -1,5 +1,6 @@
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
 using Xunit;
 
@@ -24,10 +25,10 @@ public class PdfWorkTests : IDisposable
     /// </summary>
     private string MakePdf(string name, double[] widths, string[]? texts = null)
     {
+        var path = At(name);
         using var doc = new PdfDocument();
         // Left uncompressed, so that Compress has something to do.
         doc.Options.CompressContentStreams = false;
-        doc.Options.NoCompression = true;
         for (int i = 0; i < widths.Length; i++)
         {
             var page = doc.AddPage();
@@ -36,8 +37,8 @@ public class PdfWorkTests : IDisposable
             gfx.DrawRectangle(XBrushes.Gray, 10, 10, 20, 20);
             if (texts != null) gfx.DrawString(texts[i], new XFont("Arial", 12), XBrushes.Black, 40, 60);
         }
-        doc.Save(At(name));
-        return At(name);
+        doc.Save(path);
+        return path;
     }
 
     private static double[] Widths(string path)
@@ -108,7 +109,7 @@ public class PdfWorkTests : IDisposable
         Assert.Equal(2, doc.PageCount);
         // Read raw, as page.Contents would decode the streams.
         foreach (PdfPage page in doc.Pages)
-            Assert.Equal("/FlateDecode", ((PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)page.Elements["/Contents"]!).Value).Elements.GetName("/Filter"));
+            Assert.Equal("/FlateDecode", ((PdfDictionary)((PdfReference)page.Elements["/Contents"]!).Value).Elements.GetName("/Filter"));
     }
 
     [Fact]
