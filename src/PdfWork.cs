@@ -115,9 +115,12 @@ public static class PdfWork
         try
         {
             using var process = Process.Start(startInfo) ?? throw new InvalidOperationException("Could not start LibreOffice.");
+            // Both pipes are read while soffice runs, so a full pipe can't block it.
+            var error = process.StandardError.ReadToEndAsync();
+            process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             // A non-zero exit is reported using LibreOffice's error output as the message.
-            if (process.ExitCode != 0) throw new InvalidOperationException(process.StandardError.ReadToEnd());
+            if (process.ExitCode != 0) throw new InvalidOperationException(error.Result);
         }
         catch (System.ComponentModel.Win32Exception)
         {

@@ -122,11 +122,19 @@ public class PdfWorkTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => PdfWork.ImagesToPdf([], At("none.pdf")));
     }
 
-    [Fact]
-    public void WordToPdfWithLibreOffice()
+    // The converter that floods its pipes below is a shell script.
+    [Fact, System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
+    public async Task WordToPdfWithLibreOffice()
     {
         PdfWork.WordToPdf(Data("letter.docx"), dir);
         Assert.Contains("Hello from Word", Texts(At("letter.pdf"))[0]);
+        // A converter that writes more than a pipe holds must not hang the wait.
+        File.WriteAllText(At("soffice"), "#!/bin/sh\nyes converting | head -n 100000\nyes converting | head -n 100000 >&2\n");
+        File.SetUnixFileMode(At("soffice"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+        try { await Task.Run(() => PdfWork.WordToPdf(Data("letter.docx"), dir)).WaitAsync(TimeSpan.FromSeconds(60)); }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
     }
 
     [Fact]
