@@ -101,9 +101,9 @@ public partial class MainWindow : Window
             case "WordToPdf":
                 OpenFileDialog wordDialog = new() { Filter = "Word documents|*.doc;*.docx" };
                 if (wordDialog.ShowDialog() != true) throw new OperationCanceledException();
-                string word2015Folder = PickFolder();
-                string word2015 = wordDialog.FileName;
-                await Task.Run(() => PdfWork.WordToPdf(word2015, word2015Folder));
+                string wordFolder = PickFolder();
+                string wordFile = wordDialog.FileName;
+                await Task.Run(() => PdfWork.WordToPdf(wordFile, wordFolder));
                 break;
             case "WordToPdfSyncfusion":
                 OpenFileDialog syncWordDialog = new() { Filter = "Word documents|*.doc;*.docx" };
