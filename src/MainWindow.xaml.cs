@@ -25,16 +25,16 @@ public partial class MainWindow : Window
     {
         // Only buttons whose Tag is a string start an operation. Any other sender is ignored and
         // the status text is left unchanged.
-        if (sender is not Button { Tag: string op }) return;
+        if (sender is not Button { Tag: string op } button) return;
         try
         {
-            StatusText.Text = $"Running {((Button)sender).Content}…";
+            StatusText.Text = $"Running {button.Content}…";
             // Every dialog and prompt throws OperationCanceledException when dismissed, so one
             // cancel anywhere ends the operation with "Operation cancelled." and no error box.
             // Exceptions raised inside Task.Run come back through this await and reach the catch
             // below.
             await RunOperationAsync(op);
-            StatusText.Text = $"{((Button)sender).Content}: completed successfully.";
+            StatusText.Text = $"{button.Content}: completed successfully.";
         }
         catch (OperationCanceledException) { StatusText.Text = "Operation cancelled."; }
         catch (Exception exception) { StatusText.Text = "Error: " + exception.Message; MessageBox.Show(this, exception.Message, "RenreRel", MessageBoxButton.OK, MessageBoxImage.Error); }
